@@ -1,0 +1,19 @@
+// Stand-in for the Galralin permission management store: the permissions granted to each provider name and key, in memory.
+using System.Collections.Concurrent;
+
+namespace Ixtetor.Galralin.PermissionManagement;
+
+public class PermissionGrantStore
+{
+    private readonly ConcurrentDictionary<(string ProviderName, string ProviderKey), HashSet<string>> _grants = new();
+
+    public IReadOnlySet<string> Get(string providerName, string providerKey)
+    {
+        return _grants.TryGetValue((providerName, providerKey), out var granted) ? granted.ToHashSet() : new HashSet<string>();
+    }
+
+    public void Set(string providerName, string providerKey, IEnumerable<string> granted)
+    {
+        _grants[(providerName, providerKey)] = granted.ToHashSet();
+    }
+}
