@@ -1,4 +1,4 @@
-using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Localization.Resources.GalralinUi;
@@ -38,20 +38,20 @@ public class ModuleTests : PageTestContext
         Assert.Equal([typeof(Client.Dtos.UpdateClientDto)], applied[0].EditFormTypes);
     }
 
-    [Fact]
-    public void The_pages_route_with_and_without_the_culture_prefix()
+    [Theory]
+    [InlineData("/identityserver/clients", "Clients")]
+    [InlineData("/en/identityserver/clients", "Clients")]
+    [InlineData("/identityserver/api-resources", "ApiResources")]
+    [InlineData("/identityserver/identity-resources", "IdentityResources")]
+    [InlineData("/en/identityserver/api-scopes", "Not authorized")]
+    public void The_router_shows_each_page_with_and_without_the_culture_prefix_only_with_its_permission(string url, string shown)
     {
-        var templates = typeof(GalralinIdentityServerBlazorMudBlazorModule).Assembly.GetTypes()
-            .SelectMany(type => type.GetCustomAttributes(typeof(Microsoft.AspNetCore.Components.RouteAttribute), false))
-            .Cast<Microsoft.AspNetCore.Components.RouteAttribute>()
-            .Select(x => x.Template)
-            .ToList();
+        LoadModule(IdentityServerPermissions.All.Where(x => x != IdentityServerPermissions.ApiScope));
+        Services.GetRequiredService<NavigationManager>().NavigateTo(url);
 
-        foreach (var page in new[] { "clients", "api-resources", "api-scopes", "identity-resources" })
-        {
-            Assert.Single(templates, $"/identityserver/{page}");
-            Assert.Single(templates, $"/{{culture}}/identityserver/{page}");
-        }
+        var routes = Render<TestRoutes>();
+
+        routes.WaitForAssertion(() => Assert.StartsWith(shown, routes.Find(".mud-main-content").TextContent.Trim()));
     }
 
     [Fact]
