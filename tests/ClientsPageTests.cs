@@ -151,4 +151,27 @@ public class ClientsPageTests : PageTestContext
         Page.WaitForAssertion(() => Assert.Empty(Rows));
         Assert.Empty((await Clients.GetListAsync(new GetClientListInput())).Items);
     }
+
+    [Fact]
+    public async Task Permissions_are_granted_to_the_client_alone()
+    {
+        LoadModule();
+        await Clients.CreateAsync(new CreateClientDto { ClientId = "shop-web", ClientName = "Shop" });
+        await Clients.CreateAsync(new CreateClientDto { ClientId = "shop-mobile", ClientName = "Shop" });
+        Open<ClientManagement>();
+        bool Granted() => Wait(() => Page.FindAll("label.mud-checkbox").Single(x => x.TextContent.Trim() == "IdentityServer.Client.Create"))
+            .QuerySelector(".mud-checkbox-true") is not null;
+
+        RowAction("shop-web", "Permissions");
+        Check("IdentityServer.Client.Create");
+        Click("Save");
+        Page.WaitForAssertion(() => Assert.Empty(Page.FindAll(".mud-dialog")));
+
+        RowAction("shop-web", "Permissions");
+        Assert.True(Granted());
+        Click("Cancel");
+        Page.WaitForAssertion(() => Assert.Empty(Page.FindAll(".mud-dialog")));
+        RowAction("shop-mobile", "Permissions");
+        Assert.False(Granted());
+    }
 }

@@ -514,9 +514,9 @@ public partial class ClientManagement
         {
             return;
         }
-        // Permissions for a client are opened under the provider name "C", keyed by the client
-        // name rather than the id.
-        await InvokeAsync(() => _permissionModal.OpenAsync("C", dto.ClientName));
+        // Permissions for a client are opened under the provider name "C", keyed by the client id,
+        // which every client has and no other client shares.
+        await InvokeAsync(() => _permissionModal.OpenAsync(PermissionProviderName, dto.ClientId));
     }
 
     private async Task AddCreateSecretToListAsync()
