@@ -90,4 +90,26 @@ public class IdentityResourcesPageTests : PageTestContext
         Page.WaitForAssertion(() => Assert.Empty(Rows));
         Assert.Empty(await Resources.GetAllListAsync());
     }
+
+    [Fact]
+    public async Task Create_the_standard_resources_after_confirmation()
+    {
+        LoadModule();
+        await SeedAsync("email", "Mail");
+        Open<IdentityResourcesManagement>();
+
+        Click("CreateStandardResources");
+        Click("Cancel");
+        Page.WaitForAssertion(() => Assert.Empty(Page.FindAll(".mud-dialog")));
+        Assert.Single(await Resources.GetAllListAsync());
+
+        Click("CreateStandardResources");
+        Click("Yes");
+
+        Page.WaitForAssertion(() => Assert.Equal(["email", "openid", "profile", "address", "phone"], Rows));
+        Assert.Contains("CreatedStandardIdentityResourcesSuccessfully", Messages);
+        var resources = await Resources.GetAllListAsync();
+        Assert.Equal("Mail", resources.Single(x => x.Name == "email").DisplayName);
+        Assert.Equal(["sub"], resources.Single(x => x.Name == "openid").UserClaims.Select(x => x.Type));
+    }
 }

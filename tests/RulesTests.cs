@@ -111,6 +111,8 @@ public class RulesTests : PageTestContext
             Assert.All(actions, x => Assert.Equal("true", x.GetAttribute("aria-disabled")));
         }
 
+        Assert.Empty(Buttons("CreateStandardResources"));
+
         // The handlers check the grants themselves, whatever reaches them.
         Open<ClientManagement>();
         var clients = Page.FindComponent<ClientManagement>();

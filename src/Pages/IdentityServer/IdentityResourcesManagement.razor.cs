@@ -129,6 +129,11 @@ public partial class IdentityResourcesManagement
                 OpenCreateDialogAsync,
                 Icons.Material.Filled.Add
             );
+            Toolbar.AddButton(
+                L["CreateStandardResources"],
+                CreateStandardResourcesAsync,
+                Icons.Material.Filled.PlaylistAdd
+            );
         }
     }
 
