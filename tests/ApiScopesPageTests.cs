@@ -38,7 +38,7 @@ public class ApiScopesPageTests : PageTestContext
     }
 
     [Fact]
-    public void Create_with_claims()
+    public async Task Create_with_claims()
     {
         LoadModule();
         Open<ApiScopesManagement>();
@@ -50,7 +50,7 @@ public class ApiScopesPageTests : PageTestContext
         Click("Save");
 
         Page.WaitForAssertion(() => Assert.Equal(["orders"], Rows));
-        var scope = Assert.Single(Scopes.GetAllListAsync().Result);
+        var scope = Assert.Single(await Scopes.GetAllListAsync());
         Assert.Equal(("orders", "Orders", true), (scope.Name, scope.DisplayName, scope.Enabled));
         Assert.Equal(["email"], scope.UserClaims.Select(x => x.Type));
         Assert.Contains("SavedSuccessfully", Messages);

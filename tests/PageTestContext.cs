@@ -55,7 +55,7 @@ public abstract class PageTestContext : BunitContext, IAsyncLifetime
     protected IReadOnlyList<string> Rows =>
         Page.FindAll(".mud-main-content .mud-table-body tr").Select(row => row.Children[1].TextContent.Trim()).ToList();
 
-    protected IEnumerable<string> Messages => Server<ISnackbar>().ShownSnackbars.Select(x => x.Message);
+    protected IEnumerable<string> Messages => Server<ISnackbar>().ShownSnackbars.Select(x => x.Message ?? string.Empty);
 
     /// <summary>
     /// Checks that the warning is shown, then dismisses the messages so that the next one shows too.
