@@ -7,9 +7,12 @@ public class PermissionGrantStore
 {
     private readonly ConcurrentDictionary<(string ProviderName, string ProviderKey), HashSet<string>> _grants = new();
 
-    public IReadOnlySet<string> Get(string providerName, string providerKey)
+    /// <summary>
+    /// A copy of the pair's grants, which the caller may change freely.
+    /// </summary>
+    public HashSet<string> Get(string providerName, string providerKey)
     {
-        return _grants.TryGetValue((providerName, providerKey), out var granted) ? granted.ToHashSet() : new HashSet<string>();
+        return _grants.TryGetValue((providerName, providerKey), out var granted) ? granted.ToHashSet() : [];
     }
 
     public void Set(string providerName, string providerKey, IEnumerable<string> granted)
