@@ -52,8 +52,13 @@ public abstract class PageTestContext : BunitContext, IAsyncLifetime
         }));
     }
 
-    protected IReadOnlyList<string> Rows =>
-        Page.FindAll(".mud-main-content .mud-table-body tr").Select(row => row.Children[1].TextContent.Trim()).ToList();
+    /// <summary>
+    /// The page table's rows, each with the text of its first column after the actions.
+    /// </summary>
+    private IEnumerable<(IElement Row, string Name)> TableRows =>
+        Page.FindAll(".mud-main-content .mud-table-body tr").Select(row => (row, row.Children[1].TextContent.Trim()));
+
+    protected IReadOnlyList<string> Rows => TableRows.Select(x => x.Name).ToList();
 
     protected IEnumerable<string> Messages => Server<ISnackbar>().ShownSnackbars.Select(x => x.Message ?? string.Empty);
 
@@ -126,8 +131,7 @@ public abstract class PageTestContext : BunitContext, IAsyncLifetime
     /// </summary>
     protected IReadOnlyList<IElement> RowMenu(string row)
     {
-        Wait(() => Page.FindAll(".mud-main-content .mud-table-body tr").First(x => x.Children[1].TextContent.Trim() == row))
-            .QuerySelector("button")!.Click();
+        Wait(() => TableRows.First(x => x.Name == row).Row).QuerySelector("button")!.Click();
         return Wait(() =>
         {
             var items = Page.FindAll("[role=menuitem]");
