@@ -129,7 +129,7 @@ public partial class ApiResourcesManagement
         // keystroke, and the next server load reads it.
         if (e.Key == "Enter" && _table is not null)
         {
-            _table.ReloadServerData();
+            return _table.ReloadServerData();
         }
 
         return Task.CompletedTask;

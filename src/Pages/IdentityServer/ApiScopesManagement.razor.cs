@@ -108,7 +108,7 @@ public partial class ApiScopesManagement
         // pressed.
         if (e.Key == "Enter" && _table != null)
         {
-            _table.ReloadServerData();
+            return _table.ReloadServerData();
         }
 
         return Task.CompletedTask;

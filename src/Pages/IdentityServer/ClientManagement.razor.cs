@@ -161,7 +161,7 @@ public partial class ClientManagement
         // The search runs only on Enter. Typing alone does not reload the table.
         if (e.Key == "Enter" && _table is not null)
         {
-            _table.ReloadServerData();
+            return _table.ReloadServerData();
         }
 
         return Task.CompletedTask;

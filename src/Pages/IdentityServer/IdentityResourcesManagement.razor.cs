@@ -101,7 +101,7 @@ public partial class IdentityResourcesManagement
         // without reloading.
         if (e.Key == "Enter" && _table != null)
         {
-            _table.ReloadServerData();
+            return _table.ReloadServerData();
         }
         return Task.CompletedTask;
     }
