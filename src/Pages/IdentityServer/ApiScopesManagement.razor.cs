@@ -47,7 +47,7 @@ public partial class ApiScopesManagement
 
     protected List<BreadcrumbItem> BreadcrumbItems { get; } = [];
 
-    protected Ixtetor.Galralin.AspNetCore.Components.Web.Theming.MudBlazor.PageToolbars.PageToolbar Toolbar { get; } = new();
+    protected PageToolbar Toolbar { get; } = new();
 
     private readonly List<ApiScopeWithDetailsDto> _apiScopes = [];
     private MudTable<ApiScopeWithDetailsDto>? _table;
@@ -319,13 +319,13 @@ public partial class ApiScopesManagement
 
         if (string.IsNullOrWhiteSpace(_editingProperty.Key))
         {
-            await UiMessageService.Warn($"{L["MissingRequiredField", L["Key"].Value]}");
+            await UiMessageService.Warn(L["MissingRequiredField", L["Key"].Value]);
             return;
         }
 
         if (string.IsNullOrWhiteSpace(_editingProperty.Value))
         {
-            await UiMessageService.Warn($"{L["MissingRequiredField", L["Value"].Value]}");
+            await UiMessageService.Warn(L["MissingRequiredField", L["Value"].Value]);
             return;
         }
 
