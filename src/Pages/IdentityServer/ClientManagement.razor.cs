@@ -615,9 +615,9 @@ public partial class ClientManagement
         _editingClient.AllowedGrantTypes ??= [];
         // Choosing "custom" takes the free-text grant type instead; if that text is blank nothing
         // is added. The grant type selection is never cleared, unlike the other inputs.
-        var gt = _editGrantType == "custom" ? _editCustomGrantType : _editGrantType;
-        if (!string.IsNullOrWhiteSpace(gt) && !_editingClient.AllowedGrantTypes.Contains(gt))
-            _editingClient.AllowedGrantTypes.Add(gt);
+        var grantType = _editGrantType == "custom" ? _editCustomGrantType : _editGrantType;
+        if (!string.IsNullOrWhiteSpace(grantType) && !_editingClient.AllowedGrantTypes.Contains(grantType))
+            _editingClient.AllowedGrantTypes.Add(grantType);
     }
 
     private async Task AddRestrictionAsync()
