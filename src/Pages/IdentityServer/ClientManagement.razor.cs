@@ -519,11 +519,6 @@ public partial class ClientManagement
         await InvokeAsync(() => _permissionModal.OpenAsync(PermissionProviderName, dto.ClientId));
     }
 
-    private async Task AddCreateSecretToListAsync()
-    {
-        await AddCreateSecretAsync();
-    }
-
     private async Task AddEditSecretAsync()
     {
         if (_editingClient == null) return;
