@@ -83,18 +83,25 @@ public abstract class PageTestContext : BunitContext, IAsyncLifetime
         return found;
     }
 
-    protected void Click(string text, int index = 0) => Wait(() => Buttons(text).ElementAt(index)).Click();
+    /// <summary>
+    /// Finds the element and acts on it in one try, so that a render in between, which replaces its
+    /// event handlers, makes it try again instead of failing.
+    /// </summary>
+    private void WhenShown(Func<IElement> find, Action<IElement> act) => Page.WaitForAssertion(() => act(find()));
+
+    protected void Click(string text, int index = 0) => WhenShown(() => Buttons(text).ElementAt(index), x => x.Click());
 
     /// <summary>
-    /// Types into the text field with that label (or placeholder); index picks among fields of one label.
+    /// The text field with that label (or placeholder); index picks among fields of one label.
     /// </summary>
-    protected IElement Type(string label, string text, int index = 0)
+    private IElement Field(string label, int index)
     {
-        var input = Wait(() =>
-        {
-            var labels = Page.FindAll("label.mud-input-label").Where(x => x.TextContent.Trim() == label).ToList();
-            return labels.Count > 0 ? Page.Find($"#{labels[index].GetAttribute("for")}") : Page.Find($"input[placeholder='{label}']");
-        });
+        var labels = Page.FindAll("label.mud-input-label").Where(x => x.TextContent.Trim() == label).ToList();
+        return labels.Count > 0 ? Page.Find($"#{labels[index].GetAttribute("for")}") : Page.Find($"input[placeholder='{label}']");
+    }
+
+    protected void Type(string label, string text, int index = 0) => WhenShown(() => Field(label, index), input =>
+    {
         if (input.HasAttribute("blazor:oninput"))
         {
             input.Input(text);
@@ -103,26 +110,28 @@ public abstract class PageTestContext : BunitContext, IAsyncLifetime
         {
             input.Change(text);
         }
+    });
 
-        return input;
+    protected void Search(string text)
+    {
+        Type("Search", text);
+        WhenShown(() => Field("Search", 0), x => x.KeyUp(Key.Enter));
     }
-
-    protected void Search(string text) => Type("Search", text).KeyUp(Key.Enter);
 
     protected void Select(string label, string item)
     {
-        Wait(() => Page.FindAll("label.mud-input-label").Single(x => x.TextContent.Trim() == label)).Closest(".mud-input-control")!.MouseDown();
-        Wait(() => Page.FindAll(".mud-list-item").Single(x => x.TextContent.Trim() == item)).Click();
+        WhenShown(() => Page.FindAll("label.mud-input-label").Single(x => x.TextContent.Trim() == label).Closest(".mud-input-control")!, x => x.MouseDown());
+        WhenShown(() => Page.FindAll(".mud-list-item").Single(x => x.TextContent.Trim() == item), x => x.Click());
     }
 
     protected void Check(string label) =>
-        Wait(() => Page.FindAll("label.mud-checkbox").Single(x => x.TextContent.Trim() == label)).QuerySelector("input")!.Change(true);
+        WhenShown(() => Page.FindAll("label.mud-checkbox").Single(x => x.TextContent.Trim() == label).QuerySelector("input")!, x => x.Change(true));
 
     /// <summary>
     /// Clicks a chip's close button, which moves it to the other group.
     /// </summary>
     protected void MoveChip(string text) =>
-        Wait(() => Page.FindAll(".mud-chip").Single(x => x.TextContent.Trim() == text)).QuerySelector(".mud-chip-close-button")!.Click();
+        WhenShown(() => Page.FindAll(".mud-chip").Single(x => x.TextContent.Trim() == text).QuerySelector(".mud-chip-close-button")!, x => x.Click());
 
     protected IEnumerable<string> Chips => Page.FindAll(".mud-chip").Select(x => x.TextContent.Trim());
 
@@ -131,7 +140,7 @@ public abstract class PageTestContext : BunitContext, IAsyncLifetime
     /// </summary>
     protected IReadOnlyList<IElement> RowMenu(string row)
     {
-        Wait(() => TableRows.First(x => x.Name == row).Row).QuerySelector("button")!.Click();
+        WhenShown(() => TableRows.First(x => x.Name == row).Row.QuerySelector("button")!, x => x.Click());
         return Wait(() =>
         {
             var items = Page.FindAll("[role=menuitem]");
@@ -140,5 +149,9 @@ public abstract class PageTestContext : BunitContext, IAsyncLifetime
         });
     }
 
-    protected void RowAction(string row, string action) => RowMenu(row).Single(x => x.TextContent.Trim() == action).Click();
+    protected void RowAction(string row, string action)
+    {
+        RowMenu(row);
+        WhenShown(() => Page.FindAll("[role=menuitem]").Single(x => x.TextContent.Trim() == action), x => x.Click());
+    }
 }
